@@ -1,10 +1,11 @@
 using System.Web;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 
 public static class Database
 {
-    private static string ConnectionString = "Data Source=db.example;Initial Catalog=ChatDb;User id=chat_app;Password=YOUR_PASSWORD;";
+    private static string ConnectionString = ConfigurationManager.ConnectionStrings["ChatDb"].ConnectionString;
 
     public static string RegisterUser(string Username, string Password)
     {

@@ -13,17 +13,17 @@ namespace ShoutBox
         HubConnection hubConnection = new HubConnection("http://localhost:55398/");
         IHubProxy chatEngine;
 
-        protected async void Page_Load(object sender, EventArgs e)
+        protected void Page_Load(object sender, EventArgs e)
         {
             chatEngine = hubConnection.CreateHubProxy("chatEngine");
-            await hubConnection.Start();
+            hubConnection.Start().Wait();
 
             chatEngine.On<string, string, string, List<UserDetail>, List<MessageDetail>>("onConnected", (id, Username, Color, ConnectedUsers, CurrentMessage) => onConnected(id, Username, Color, ConnectedUsers, CurrentMessage));
             chatEngine.On<string, string, string, int>("onNewUserConnected", (id, Username, Color, ConnectedUsers) => onNewUserConnected(id, Username, Color, ConnectedUsers));
             chatEngine.On<string, string, int>("onUserDisconnected", (id, name, ConnectedUsers) => onUserDisconnected(id, name, ConnectedUsers));
             chatEngine.On<string, string, string, string>("messageReceived", (userName, color, message, TimeStamp) => messageReceived(userName, color, message, TimeStamp));
 
-            await chatEngine.Invoke("Connect", "Visitor");
+            chatEngine.Invoke("Connect", "Visitor").Wait();
         }
 
         protected void SendMessage_Click(object sender, EventArgs e)
