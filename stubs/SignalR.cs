@@ -25,10 +25,9 @@ namespace Owin
 
     public static class OwinExtensions
     {
-        public static IAppBuilder MapSignalR(this IAppBuilder app)
+        public static void MapSignalR(this IAppBuilder app)
         {
             SignalRModule.MapHubs();
-            return app;
         }
     }
 }
@@ -85,30 +84,24 @@ namespace Microsoft.AspNet.SignalR
 
         public dynamic Caller
         {
-            get { return new ClientProxy(HubName, id => id == ConnectionId); }
+            get { return new ClientProxy { HubName = HubName, To = id => id == ConnectionId }; }
         }
 
         public dynamic All
         {
-            get { return new ClientProxy(HubName, id => true); }
+            get { return new ClientProxy { HubName = HubName, To = id => true }; }
         }
 
         public dynamic AllExcept(params string[] excludeConnectionIds)
         {
-            return new ClientProxy(HubName, id => !excludeConnectionIds.Contains(id));
+            return new ClientProxy { HubName = HubName, To = id => !excludeConnectionIds.Contains(id) };
         }
     }
 
     class ClientProxy : DynamicObject
     {
-        string HubName;
-        Func<string, bool> To;
-
-        public ClientProxy(string hubName, Func<string, bool> to)
-        {
-            HubName = hubName;
-            To = to;
-        }
+        internal string HubName;
+        internal Func<string, bool> To;
 
         public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
         {
@@ -190,14 +183,9 @@ namespace Microsoft.AspNet.SignalR
             {
                 case "negotiate":
                     id = Guid.NewGuid().ToString();
-                    answer = new { ConnectionId = id, ConnectionToken = id, ProtocolVersion = "2.1", DisconnectTimeout = 30, KeepAliveTimeout = (int?)null, TryWebSockets = false, TransportConnectTimeout = 5 };
+                    answer = new { ConnectionId = id, ConnectionToken = id, ProtocolVersion = "2.1", DisconnectTimeout = 30, TransportConnectTimeout = 5 };
                     break;
-                case "connect":
-                    if (request.QueryString["transport"] != "longPolling")
-                    {
-                        app.Response.StatusCode = 400;
-                        break;
-                    }
+                case "connect" when request.QueryString["transport"] == "longPolling":
                     lock (Connections)
                         Connections[id] = new Connection();
                     answer = new { C = 0, S = 1, M = new object[0] };
@@ -234,6 +222,9 @@ namespace Microsoft.AspNet.SignalR
                         foreach (var name in Hubs.Keys)
                             CreateHub(name, id).OnDisconnected(true);
                     }
+                    break;
+                default:
+                    app.Response.StatusCode = 400;
                     break;
             }
             if (answer != null)

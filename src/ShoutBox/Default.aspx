@@ -1,9 +1,6 @@
 <%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Default.aspx.cs" Inherits="ShoutBox.Default" %>
 <!DOCTYPE html>
 <html>
-<head>
-    <title>ShoutBox</title>
-</head>
 <body>
     <form id="ChatForm" runat="server">
         <asp:Label ID="ActiveUsers" runat="server" />

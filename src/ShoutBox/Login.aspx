@@ -1,9 +1,6 @@
 <%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Login.aspx.cs" Inherits="ShoutBox.Login" %>
 <!DOCTYPE html>
 <html>
-<head>
-    <title>ShoutBox</title>
-</head>
 <body>
     <form id="LoginForm" runat="server">
         <asp:TextBox ID="Username" runat="server" />
