@@ -65,14 +65,14 @@ namespace ShoutBox.Tests
         }
 
         [Fact]
-        public async Task ChatPageShowsTheConnectedUsersAndTheirCount()
+        public async Task ChatPageShowsTheConnectedUsersAndTheirCountOnceAfterAPostback()
         {
             var name = Guid.NewGuid().ToString("N");
             using (var connection = Connection(out var chatEngine))
             {
                 await connection.Start();
                 await chatEngine.Invoke("Connect", name);
-                var page = await Browser().GetStringAsync("Default.aspx");
+                var page = await (await Post(Browser(), "Default.aspx")).Content.ReadAsStringAsync();
                 var users = Regex.Match(page, "<div id=\"ActiveUserList\">(.*?)</div>").Groups[1].Value;
                 Assert.Contains("<span id=" + connection.ConnectionId + " style='color: hotpink'>" + name + "  </span>", users);
                 Assert.Contains("<span id=\"ActiveUsers\">" + Regex.Matches(users, "<span").Count + "</span>", page);
