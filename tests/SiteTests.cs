@@ -52,7 +52,7 @@ namespace ShoutBox.Tests
         }
 
         [Fact]
-        public async Task LoginRefusesAWrongPasswordAndKeepsTheUserOutOfTheLoginPage()
+        public async Task LoginRefusesAWrongPasswordThenSendsTheUserToTheChat()
         {
             var name = Guid.NewGuid().ToString("N");
             var browser = Browser();
