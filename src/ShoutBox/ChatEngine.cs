@@ -20,26 +20,30 @@ namespace ShoutBox
             var id = Context.ConnectionId;
             var color = OwnerColor;
 
-            if (ConnectedUsers.Count(x => x.ConnectionID == id) == 0)
-            {
-                ConnectedUsers.Add(new UserDetail { ConnectionID = id, UserName = userName });
-                Clients.Caller.onConnected(id, userName, color, ConnectedUsers, CurrentMessage);
-                Clients.AllExcept(id).onNewUserConnected(id, userName, color, ConnectedUsers.Count);
+            lock (ConnectedUsers)
+                if (ConnectedUsers.Count(x => x.ConnectionID == id) == 0)
+                {
+                    ConnectedUsers.Add(new UserDetail { ConnectionID = id, UserName = userName });
+                    Clients.Caller.onConnected(id, userName, color, ConnectedUsers, CurrentMessage);
+                    Clients.AllExcept(id).onNewUserConnected(id, userName, color, ConnectedUsers.Count);
 
-            }
+                }
         }
 
         public override Task OnDisconnected(bool UserDisconnected)
         {
-            var item = ConnectedUsers.FirstOrDefault(x => x.ConnectionID == Context.ConnectionId);
-            var name = item != null ? item.UserName : null;
-
-            if (item != null)
+            lock (ConnectedUsers)
             {
-                ConnectedUsers.Remove(item);
-                var id = Context.ConnectionId;
-                var count = ConnectedUsers.Count;
-                Clients.All.onUserDisconnected(id, name, count);
+                var item = ConnectedUsers.FirstOrDefault(x => x.ConnectionID == Context.ConnectionId);
+                var name = item != null ? item.UserName : null;
+
+                if (item != null)
+                {
+                    ConnectedUsers.Remove(item);
+                    var id = Context.ConnectionId;
+                    var count = ConnectedUsers.Count;
+                    Clients.All.onUserDisconnected(id, name, count);
+                }
             }
 
             return base.OnDisconnected(UserDisconnected);
@@ -56,9 +60,12 @@ namespace ShoutBox
 
         private void AddMessageinCache(string userName, string color, string message, string timeStamp)
         {
-            CurrentMessage.Add(new MessageDetail { UserName = userName, Color = color, Message = message, TimeStamp = timeStamp });
-            if (CurrentMessage.Count > 20)
-                CurrentMessage.RemoveAt(0);
+            lock (ConnectedUsers)
+            {
+                CurrentMessage.Add(new MessageDetail { UserName = userName, Color = color, Message = message, TimeStamp = timeStamp });
+                if (CurrentMessage.Count > 20)
+                    CurrentMessage.RemoveAt(0);
+            }
         }
     }
 
