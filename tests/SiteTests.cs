@@ -76,6 +76,7 @@ namespace ShoutBox.Tests
                 var users = Regex.Match(page, "<div id=\"ActiveUserList\">(.*?)</div>").Groups[1].Value;
                 Assert.Contains("<span id=" + connection.ConnectionId + " style='color: hotpink'>" + name + "  </span>", users);
                 Assert.Contains("<span id=\"ActiveUsers\">" + Regex.Matches(users, "<span").Count + "</span>", page);
+                Assert.Single(Regex.Matches(users, "Visitor"));
             }
         }
 

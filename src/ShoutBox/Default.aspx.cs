@@ -29,7 +29,12 @@ namespace ShoutBox
         protected void SendMessage_Click(object sender, EventArgs e)
         {
             
-            chatEngine.Invoke("SendMessageToAll", "Visitor", MessageArea.Text);
+            chatEngine.Invoke("SendMessageToAll", "Visitor", MessageArea.Text).Wait();
+        }
+
+        protected void Page_Unload(object sender, EventArgs e)
+        {
+            hubConnection.Dispose();
         }
 
         /*
