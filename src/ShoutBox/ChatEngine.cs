@@ -3,7 +3,6 @@ using Microsoft.AspNet.SignalR.Hubs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace ShoutBox
@@ -40,9 +39,7 @@ namespace ShoutBox
                 if (item != null)
                 {
                     ConnectedUsers.Remove(item);
-                    var id = Context.ConnectionId;
-                    var count = ConnectedUsers.Count;
-                    Clients.All.onUserDisconnected(id, name, count);
+                    Clients.All.onUserDisconnected(Context.ConnectionId, name, ConnectedUsers.Count);
                 }
             }
 
