@@ -20,6 +20,7 @@ namespace ShoutBox
             var color = OwnerColor;
 
             lock (ConnectedUsers)
+            {
                 if (ConnectedUsers.Count(x => x.ConnectionID == id) == 0)
                 {
                     ConnectedUsers.Add(new UserDetail { ConnectionID = id, UserName = userName });
@@ -27,6 +28,7 @@ namespace ShoutBox
                     Clients.AllExcept(id).onNewUserConnected(id, userName, color, ConnectedUsers.Count);
 
                 }
+            }
         }
 
         public override Task OnDisconnected(bool UserDisconnected)
